@@ -299,7 +299,7 @@ internal static class Comfort
         {
           // A zero-comfort piece is reported as Unlit whether it was dropped or counted, so an
           // unlit fire never shows as outranked.
-          pc.Verdict = pc.Comfort == 0 ? Verdict.Unlit : worse ? Verdict.Outranked : Verdict.Duplicate;
+          pc.Verdict = pc.Comfort == 0 ? Verdict.Unlit : worse ? Verdict.BeatenInGroup : Verdict.Duplicate;
           // BeatenBy is the last piece that counted, which is not always the piece directly ahead.
           // It stays null when the very first pieces were dropped.
           pc.BeatenBy = counted;

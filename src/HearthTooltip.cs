@@ -256,9 +256,9 @@ internal class HearthTooltip : MonoBehaviour
 
         // Measured after the move, since it's positioned from its own bottom centre.
         _panel.GetWorldCorners(_corners);
-        // Corners 0 and 2 are bottom-left and top-right; their midpoint is the centre, whose
-        // difference from the target is then applied.
-        var bottomCentre = (Vector2)((_corners[0] + _corners[2]) / 2f);
+        // Corners 0 and 3 are bottom-left and bottom-right; their midpoint is the bottom centre,
+        // whose difference from the target is then applied.
+        var bottomCentre = (Vector2)((_corners[0] + _corners[3]) / 2f);
         _tooltip.transform.position += (Vector3)(target - bottomCentre);
 
         // Applied last, so an extreme position or a tall panel is pulled back on screen after the

@@ -18,7 +18,7 @@ namespace OdinsHearth;
 public class Plugin : BaseUnityPlugin
 {
     /// <summary>
-    /// Also the Harmony id, which UnpatchSelf uses to remove only these patches.
+    /// Also the Harmony id, which UnpatchAll is given to remove only these patches.
     /// </summary>
     public const string Guid = "talvira.valheim.odinshearth";
     public const string Name = "Odin's Hearth";
@@ -140,7 +140,7 @@ public class Plugin : BaseUnityPlugin
         _harmony = new Harmony(Guid);
         // Only the wheel patches are applied, and only once the panel exists, so the camera is
         // never touched when Init fails.
-        _harmony.PatchAll(typeof(WheelPatches));
+        _harmony.CreateClassProcessor(typeof(WheelPatches)).Patch();
 
         Logger.LogInfo($"{Name} {Version} loaded. Odin has pulled up a chair.");
     }
@@ -148,7 +148,7 @@ public class Plugin : BaseUnityPlugin
     private void OnDestroy()
     {
         // Null-conditional because Awake may have returned before the Harmony instance was made.
-        _harmony?.UnpatchSelf();
+        _harmony?.UnpatchAll(Guid);
         if (_tooltip != null)
         {
             Destroy(_tooltip);
