@@ -26,23 +26,35 @@ public static class Host
         return 0;
     }
 
+    private static GameObject s_plugins;
+
     public static void Run(string sceneJson, TextReader commands)
+    {
+        Load(sceneJson);
+        for (string line; (line = commands.ReadLine()) != null;)
+            if (!Command(line)) System.Console.Error.WriteLine($"malformed command, skipped: {line}");
+        Unload();
+    }
+
+    /// <summary>Loads the scene, then the plugin through the chainloader.</summary>
+    public static void Load(string sceneJson)
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Scene.Load(sceneJson);
-        GameObject plugins = Chainloader.LoadPlugins(typeof(Plugin).Assembly);
-        for (string line; (line = commands.ReadLine()) != null;)
-        {
-            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length > 0 && !Command(words)) System.Console.Error.WriteLine($"malformed command, skipped: {line}");
-        }
-        UnityEngine.Object.Destroy(plugins);
+        s_plugins = Chainloader.LoadPlugins(typeof(Plugin).Assembly);
     }
 
-    private static bool Command(string[] w)
+    /// <summary>The end of input: the plugin's object is destroyed.</summary>
+    public static void Unload() => UnityEngine.Object.Destroy(s_plugins);
+
+    /// <summary>Plays one command line; false when it is malformed.</summary>
+    public static bool Command(string line)
     {
-        switch (w[0])
+        string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        switch (w.FirstOrDefault())
         {
+            case null:
+                return true;
             case "press" when w.Length >= 2:
                 KeyCode[] keys = new KeyCode[w.Length - 1];
                 for (int i = 0; i < keys.Length; i++)

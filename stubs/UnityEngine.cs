@@ -107,7 +107,7 @@ namespace UnityEngine
             m_destroyed = true;
             s_all.Remove(this);
             Transform t = transform;
-            foreach (Component c in m_components.ToArray()) c.DestroyOne();
+            foreach (Component c in m_components.ToArray()) if (!c.m_destroyed) c.DestroyOne();
             foreach (Transform child in t.m_children.ToArray()) child.gameObject.DestroyAll();
             t.parent?.m_children.Remove(t);
         }
