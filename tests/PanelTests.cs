@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using HarmonyLib;
 using OdinsHearth;
@@ -83,5 +84,55 @@ public class PanelTests
             Assert.Matches(@"from \(1270, 594\) to \(1610, \d+\)", s.Show("press N", "wait 1"));
         using (var s = new Session(Room(), "[Display]\nPositionX = 1\nPositionY = 1\n"))
             Assert.Matches(@"from \(1580, \d+\) to \(1920, 1080\)", s.Show("press N", "wait 1"));
+    }
+
+    private static readonly string Long = Room(string.Join(", ", Enumerable.Range(0, 10).Select(i => Piece($"Rug{i}", "None", 1, 1))));
+    // Odin's remark is drawn at random, so it is left out where heights are measured.
+    private const string Capped = "[Display]\nMaxHeight = 0.2\n[General]\nShowFlavor = false\n";
+
+    [Fact]
+    public void LongReport_ScrollsWithinItsRange_WhileTheCameraKeepsStill()
+    {
+        using var s = new Session(Long, Capped);
+        string shown = s.Show("press N", "wait 1");
+        Assert.Contains("(scroll for more)", shown);
+        Assert.Contains("from (1270, 594) to (1610, 810)", shown);
+        Assert.Contains("scroll: 0 of 0 to 230", shown);
+        Assert.Contains("scroll: 57.6 of 0 to 230", s.Show("wheel -1"));
+        Assert.Contains("scroll: 192.6 of", s.Show("press PageDown"));
+        Assert.Contains("scroll: 230 of", s.Show("press PageDown"));
+        shown = s.Show("wheel 1", "wheel 1", "press PageUp", "press PageUp");
+        Assert.Contains("scroll: 0 of", shown);
+        Assert.Contains("camera: distance 4", shown);
+    }
+
+    [Fact]
+    public void ShortReport_HasNoHintAndNoScroll()
+    {
+        using var s = new Session(Room());
+        string shown = s.Show("press N", "wait 1", "wheel -1");
+        Assert.Contains("scroll: 0 of 0 to 0\ntitle: Comfort level 2\n", shown);
+        Assert.Contains("camera: distance 5", shown);
+    }
+
+    [Fact]
+    public void Wheel_GoesToTheCamera_InBuildModeAndOnceClosing()
+    {
+        using var s = new Session(Long, Capped);
+        string shown = s.Show("press N", "wait 1", "set placemode on", "wheel -1");
+        Assert.Contains("scroll: 0 of", shown);
+        Assert.Contains("camera: distance 5", shown);
+        Assert.Contains("camera: distance 5", s.Show("set placemode off", "wheel -1"));
+        Assert.Contains("camera: distance 6", s.Show("press N", "wheel -1"));
+    }
+
+    [Fact]
+    public void Scroll_HoldsAcrossRefreshes_RestartsOnAFreshOpen_AndRefitsToTheScreen()
+    {
+        using var s = new Session(Long, Capped);
+        Assert.Contains("scroll: 57.6 of", s.Show("press N", "wait 1", "wheel -1", "wait 1"));
+        Assert.Contains("scroll: 0 of", s.Show("press N", "wait 1", "press N", "wait 1"));
+        UnityEngine.Screen.height = 2160;
+        Assert.Contains("scroll: 0 of 0 to 14", s.Show("wait 0.1"));
     }
 }
