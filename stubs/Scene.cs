@@ -41,7 +41,11 @@ public static class Scene
         foreach (JsonElement box in Array(root, "roofs")) Roofs.Add(Box(box));
         foreach (JsonElement box in Array(root, "walls")) Physics.Walls.Add(Box(box));
         foreach (JsonElement area in Array(root, "cozyAreas"))
-            Place<EffectArea>("CozyArea", area).m_radius = Float(area, "radius");
+        {
+            var cozy = Place<EffectArea>("CozyArea", area);
+            cozy.m_radius = Float(area, "radius");
+            EffectArea.s_cozy.Add(cozy);
+        }
         foreach (JsonElement station in Array(root, "stations"))
         {
             var s = Place<CraftingStation>(Str(station, "name"), station);
