@@ -231,15 +231,14 @@ public static class Cover
 
 public class EffectArea : MonoBehaviour
 {
-    [Flags]
-    public enum Type { None = 0, WarmCozyArea = 1 }
+    public enum Type { WarmCozyArea }
 
     internal static readonly List<EffectArea> s_cozy = [];
     internal float m_radius;
 
+    /// <summary>The scene's areas are all warm and cozy.</summary>
     public static EffectArea IsPointInsideArea(Vector3 point, Type type, float radius = 0f) =>
-        (type & Type.WarmCozyArea) == 0 ? null
-            : s_cozy.FirstOrDefault(a => a && Vector3.Distance(a.transform.position, point) <= a.m_radius + radius);
+        s_cozy.FirstOrDefault(a => a && Vector3.Distance(a.transform.position, point) <= a.m_radius + radius);
 }
 
 public class Localization
@@ -252,7 +251,7 @@ public class Localization
 
 public static class Utils
 {
-    public enum IterativeSearchType { DepthFirst, BreadthFirst }
+    public enum IterativeSearchType { DepthFirst }
 
     internal static Camera s_camera;
 
