@@ -308,7 +308,7 @@ internal static class Comfort
       }
 
       // Worked example, sheltered: group A pieces with comfort 2 and 1, plus one ungrouped piece
-      // with comfort 1, give 2 + 2 + 1 = 5. The second A piece is Outranked.
+      // with comfort 1, give 2 + 2 + 1 = 5. The second A piece is BeatenInGroup.
       level += pc.Comfort;
       pc.Verdict = pc.Comfort == 0 ? Verdict.Unlit : Verdict.Counted;
       counted = pc;
