@@ -44,10 +44,10 @@ public sealed class Session : IDisposable
         """;
 
     public static string Piece(string name, string group, int comfort, float x, float z = 0, string more = "") =>
-        $$"""{ "name": "{{name}}", "group": "{{group}}", "comfort": {{comfort}}, "at": [{{x}}, 0, {{z}}] {{more}} }""";
+        FormattableString.Invariant($$"""{ "name": "{{name}}", "group": "{{group}}", "comfort": {{comfort}}, "at": [{{x}}, 0, {{z}}] {{more}} }""");
 
-    public static string Fire(float fuel, float secPerFuel = 250, string more = "") =>
-        $$""", "fire": { "fuel": {{fuel}}, "maxFuel": 10, "secPerFuel": {{secPerFuel}}, "canRefill": true, "fuelItem": "$item_wood" {{more}} }""";
+    public static string Fire(float fuel, float secPerFuel = 250, string more = "") => FormattableString.Invariant(
+        $$""", "fire": { "fuel": {{fuel}}, "maxFuel": 10, "secPerFuel": {{secPerFuel}}, "canRefill": true, "fuelItem": "$item_wood" {{more}} }""");
 
     public void Do(params string[] commands)
     {
