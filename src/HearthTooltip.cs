@@ -115,7 +115,7 @@ internal class HearthTooltip : MonoBehaviour
             {
                 // The hint can make the title wrap and the chrome taller, which changes the room
                 // left for the text, hence the second Fit.
-                _topic.text = title + HintSuffix;
+                _topic.text = title + HearthText.ScrollHint;
                 Fit();
             }
         }
