@@ -24,6 +24,8 @@ public class NextStepTests
     private static readonly string Chairs = Tables(Prefab("Chair", "Chair", 2, "\"Wood\": 4"), Prefab("Stool", "Chair", 1, "\"Wood\": 2"),
         Prefab("Table", "Table", 1, "\"Wood\": 8"));
 
+    private static readonly string Stocked = Room("", Carrying("\"Wood\": 4", "\"Chair\", \"Stool\", \"Table\""), Workbench + Chairs);
+
     [Fact]
     public void NextStep_IsTheCheapestPiece_WithItsMaterialsAndRunnersUp()
     {
@@ -33,13 +35,12 @@ public class NextStepTests
               Wood <color=#9CCC65>4/2</color>
               <color=#9CCC65>You can build it right now.</color>
               <color=#B0B0B0>Or: Chair +2 (ready), Table +1 (4 to fetch)</color>
-            """, Open(Room("", Carrying("\"Wood\": 4", "\"Chair\", \"Stool\", \"Table\""), Workbench + Chairs)));
+            """, Open(Stocked));
     }
 
     [Fact]
     public void Road_TakesTheBestOfEachGroup_CheapestFirst_WithMaterialsPooled()
     {
-        string scene = Room("", Carrying("\"Wood\": 4", "\"Chair\", \"Stool\", \"Table\""), Workbench + Chairs);
         Assert.EndsWith("""
 
             Road to comfort <color=#9CCC65>5</color> <color=#B0B0B0>(2 pieces, cheapest first)</color>
@@ -47,8 +48,8 @@ public class NextStepTests
               All told: Wood <color=#E57373>4/12</color>
             camera: distance 4
 
-            """, Open(scene));
-        string off = Open(scene, "ShowNextStep = false\nShowRoadToMax = false\n");
+            """, Open(Stocked));
+        string off = Open(Stocked, "ShowNextStep = false\nShowRoadToMax = false\n");
         Assert.DoesNotContain("next step", off);
         Assert.DoesNotContain("Road", off);
     }
