@@ -86,6 +86,9 @@ internal class HearthTooltip : MonoBehaviour
             HearthReport report = Comfort.Compute();
             if (report == null)
             {
+                // Tried again next frame, so the panel stays hidden until there is a report
+                // rather than coming back with the last one.
+                _nextRefresh = 0f;
                 Hide();
                 return;
             }

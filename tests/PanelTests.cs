@@ -44,6 +44,10 @@ public class PanelTests
         Assert.Contains("title: Comfort level 1\ntext:\n<i>", shown);
         Assert.Contains("sit down or get under a roof", shown);
         Assert.DoesNotContain("sit down", s.Show("set sitting on", "wait 0.5"));
+        // With nothing to report the panel stays hidden between refreshes, not back with old text.
+        ObjectDB.instance = null;
+        Assert.Contains("(no panel)", s.Show("wait 0.6"));
+        Assert.Contains("(no panel)", s.Show("press N", "wait 1", "press N", "wait 0.1"));
     }
 
     [Fact]
