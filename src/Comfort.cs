@@ -569,9 +569,9 @@ internal static class Comfort
   // The spot walk: when and where the last answer was, what it found, how many metres it covers,
   // and the ground trace's layer mask, found once.
   private static float _spotCheckedAt = -100f;
-  private static UnityEngine.Vector3 _spotCheckedFrom;
+  private static Vector3 _spotCheckedFrom;
   private static bool _spotFound;
-  private static UnityEngine.Vector3 _spotOffset;
+  private static Vector3 _spotOffset;
   private static int _spotLevel;
   private const float SpotRange = 6f;
   private const float SpotStep = 1.5f;
