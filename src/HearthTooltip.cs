@@ -376,8 +376,6 @@ internal class HearthTooltip : MonoBehaviour
         _content.anchoredPosition = Vector2.zero;
     }
 
-    private const string HintSuffix = "  <size=60%><color=#B0B0B0>(scroll for more)</color></size>";
-
     /// <summary>
     /// Fits the panel to a screen fraction: sizes the text's box to its wrapped height, takes
     /// what the rest of the panel needs off that, and scrolls the overflow with the height left
