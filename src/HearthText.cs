@@ -21,7 +21,7 @@ namespace OdinsHearth
 		/// </summary>
 		private static int _visit;
 
-		internal const string ScrollHint = "  <size=60%><color=#B0B0B0>(scroll for more)</color></size>";
+		internal const string ScrollHint = "  <size=60%><color=" + NoteColor + ">(scroll for more)</color></size>";
 
 		/// <summary>
 		/// Range with ints excludes the upper bound, so _visit falls in 0 to 2^20 - 1.
@@ -191,7 +191,7 @@ namespace OdinsHearth
 				// While resting with rest already active, the would-last figure is not repeated.
 				// The rest is simply being topped up.
 				string tail = r.Resting ? " (topping up)" : (wouldLast != null ? ", resting here gives " + wouldLast : "");
-				Line("Rested", "<color=orange>" + Clock(r.RestedLeft) + "</color> left" + tail);
+				Line("Rested", "<color=" + Value + ">" + Clock(r.RestedLeft) + "</color> left" + tail);
 			}
 			else if (r.Resting)
 			{
@@ -199,7 +199,7 @@ namespace OdinsHearth
 			}
 			else
 			{
-				Line("Rested", No("no") + (wouldLast != null ? ", resting here gives <color=orange>" + wouldLast + "</color>" : ""));
+				Line("Rested", No("no") + (wouldLast != null ? ", resting here gives <color=" + Value + ">" + wouldLast + "</color>" : ""));
 			}
 
 			// Reasons are hidden while resting, since they would contradict the status above.
@@ -222,7 +222,7 @@ namespace OdinsHearth
 				return "";
 			}
 
-			return ", for <color=orange>" + wouldLast + "</color>";
+			return ", for <color=" + Value + ">" + wouldLast + "</color>";
 		}
 
 		private static void AppendCounted(HearthReport r)
