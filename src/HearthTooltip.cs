@@ -45,8 +45,7 @@ internal class HearthTooltip : MonoBehaviour
     {
         bool canShow = CanShow();
 
-        bool keyDown = canShow && ShowKeyDown();
-        if (keyDown)
+        if (canShow && ShowKeyDown())
         {
             if (IsOpen() && !IsFading())
             {
