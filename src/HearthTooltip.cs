@@ -407,21 +407,21 @@ internal class HearthTooltip : MonoBehaviour
         float max = Screen.height * Plugin.MaxHeight.Value / scale;
         // Never taller than the text, and at least 60 units even when chrome eats the cap. For
         // example, a 1080-pixel screen at 0.5 with scale 1 and 100 units of chrome gives 440.
-        float top = Mathf.Min(textHeight, Mathf.Max(60f, max - chrome));
-        _viewportLayout.minHeight = top;
-        _viewportLayout.preferredHeight = top;
+        float height = Mathf.Min(textHeight, Mathf.Max(60f, max - chrome));
+        _viewportLayout.minHeight = height;
+        _viewportLayout.preferredHeight = height;
         if (!Mathf.Approximately(_viewport.anchorMin.y, _viewport.anchorMax.y))
         {
             // A stretched viewport takes its height from the layout; only a fixed one is sized here.
-            top = _viewport.rect.height;
+            height = _viewport.rect.height;
         }
         else
         {
-            _viewport.sizeDelta = new Vector2(_viewport.sizeDelta.x, top);
+            _viewport.sizeDelta = new Vector2(_viewport.sizeDelta.x, height);
         }
 
         // Text shorter than the viewport gives 0, which turns scrolling off.
-        _maxScroll = Mathf.Max(0f, textHeight - top);
+        _maxScroll = Mathf.Max(0f, textHeight - height);
         ApplyScroll();
 
         LayoutRebuilder.ForceRebuildLayoutImmediate(_panel);
