@@ -469,12 +469,12 @@ internal class HearthTooltip : MonoBehaviour
         _content.anchoredPosition = new Vector2(0f, _scroll);
     }
 
+    private static bool _loggedLayout;
+
     /// <summary>
     /// Written once to the log: the chain from the text up to the canvas, with each level's
     /// size and components, to show how the cloned tooltip is put together.
     /// </summary>
-    private static bool _loggedLayout;
-
     private void LogLayoutOnce(RectTransform textRect)
     {
         if (_loggedLayout)
